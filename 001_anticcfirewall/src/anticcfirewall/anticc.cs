@@ -225,6 +225,7 @@ namespace anticcfirewall
 			this.listBox_过滤对象POST.Name = "listBox_过滤对象POST";
 			this.listBox_过滤对象POST.Size = new System.Drawing.Size(89, 196);
 			this.listBox_过滤对象POST.TabIndex = 34;
+			this.listBox_过滤对象POST.SelectedIndexChanged += new System.EventHandler(this.listBox_过滤对象POST_SelectedIndexChanged);
 			// 
 			// textBox_过滤对象POST
 			// 
@@ -285,6 +286,7 @@ namespace anticcfirewall
 			this.listBox_过滤对象COOKIE.Name = "listBox_过滤对象COOKIE";
 			this.listBox_过滤对象COOKIE.Size = new System.Drawing.Size(89, 196);
 			this.listBox_过滤对象COOKIE.TabIndex = 34;
+			this.listBox_过滤对象COOKIE.SelectedIndexChanged += new System.EventHandler(this.listBox_过滤对象COOKIE_SelectedIndexChanged);
 			// 
 			// textBox_过滤对象COOKIE
 			// 
@@ -346,6 +348,7 @@ namespace anticcfirewall
 			this.listBox_过滤对象GET.Name = "listBox_过滤对象GET";
 			this.listBox_过滤对象GET.Size = new System.Drawing.Size(89, 196);
 			this.listBox_过滤对象GET.TabIndex = 33;
+			this.listBox_过滤对象GET.SelectedIndexChanged += new System.EventHandler(this.listBox_过滤对象GET_SelectedIndexChanged);
 			// 
 			// textBox_过滤对象GET
 			// 
@@ -633,9 +636,7 @@ namespace anticcfirewall
 			{
 				System.DateTime FileLastWriteTime=System.IO.File.GetLastAccessTime(CurrentDirectory+"\\"+"GodIisFireWall.tlb");
 				System.DateTime NowTime=System.DateTime.Now;
-				// Hours is the hour part of the span (0 to 23), not the total. A 26-hour gap gives
-				// 2 and opens the form; a 24-hour gap gives 0 and does not.
-				if(((TimeSpan)(NowTime-FileLastWriteTime)).Hours >1 &&  !RegForm.IsReg )
+				if(((TimeSpan)(NowTime-FileLastWriteTime)).TotalHours >1 &&  !RegForm.IsReg )
 				{
 					this.TopMost=false;
 					RegForm f = new RegForm();
@@ -944,7 +945,7 @@ namespace anticcfirewall
 					MessageBox.Show("配置文件不存在，程序载入默认配置！\r\n设置完成后，请点击'保存设置'。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					SQLInjectionGetKeyword="?|;|and|(|)|exec|insert|select|delete|update|count|*|%|chr|mid|master|truncate|char|declare";
 					SQLInjectionCookieKeyword="and|exec|insert|select|delete|update|count|chr|mid|master|truncate|char|declare";
-					SQLInjectionPostKeyword="exec|insert|select|delete|update|countchr|mid|master|truncate|char|declare";
+					SQLInjectionPostKeyword="exec|insert|select|delete|update|count|chr|mid|master|truncate|char|declare";
 				}
 				else
 				{
@@ -963,7 +964,7 @@ namespace anticcfirewall
 				MessageBox.Show("配置文件不正确，程序载入默认配置！\r\n设置完成后，请点击'保存设置'。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				SQLInjectionGetKeyword="?|;|and|(|)|exec|insert|select|delete|update|count|*|%|chr|mid|master|truncate|char|declare";
 				SQLInjectionCookieKeyword="and|exec|insert|select|delete|update|count|chr|mid|master|truncate|char|declare";
-				SQLInjectionPostKeyword="exec|insert|select|delete|update|countchr|mid|master|truncate|char|declare";
+				SQLInjectionPostKeyword="exec|insert|select|delete|update|count|chr|mid|master|truncate|char|declare";
 			}
 
 			string[] StringList;
