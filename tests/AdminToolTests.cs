@@ -48,9 +48,10 @@ public class AdminToolTests
 		string cwd = Environment.CurrentDirectory;
 		using (new AdminTool(AdminTool.ShippedDataXml, false))
 		{
-			Environment.CurrentDirectory = Path.GetTempPath();
+			Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 			bool opened = false;
 			List<string> boxes = Gui.Run(() => AdminTool.Main(), f => opened = true);
+			Directory.Delete(Environment.CurrentDirectory);
 			Environment.CurrentDirectory = cwd;
 			Assert.Equal(new[] { "程序只在Windows 2003+.Net 2.0中测试通过！\r\n如有异常请联系技术QQ 12345678" }, boxes);
 			Assert.False(opened);
@@ -102,33 +103,20 @@ public class AdminToolTests
 		}
 	}
 
-	[Fact]
-	public void Cookie_list_adds_deletes_and_clears()
+	[Theory]
+	[InlineData("COOKIE", 13)]
+	[InlineData("POST", 12)]
+	public void Cookie_and_post_lists_add_delete_and_clear(string list, int count)
 	{
 		using (AdminTool tool = new AdminTool(AdminTool.ShippedDataXml))
 		{
-			tool.Add("COOKIE", "waitfor");
-			Assert.Equal("waitfor", tool.Get<ListBox>("listBox_过滤对象COOKIE").SelectedItem);
-			Assert.True(tool.Get<Button>("button_过滤对象COOKIE_删除").Enabled);
-			tool.Click("button_过滤对象COOKIE_删除");
-			Assert.Equal(13, tool.Items("listBox_过滤对象COOKIE").Length);
-			tool.Click("button_过滤对象COOKIE_清空");
-			Assert.Empty(tool.Items("listBox_过滤对象COOKIE"));
-		}
-	}
-
-	[Fact]
-	public void Post_list_adds_deletes_and_clears()
-	{
-		using (AdminTool tool = new AdminTool(AdminTool.ShippedDataXml))
-		{
-			tool.Add("POST", "waitfor");
-			Assert.Equal("waitfor", tool.Get<ListBox>("listBox_过滤对象POST").SelectedItem);
-			Assert.True(tool.Get<Button>("button_过滤对象POST_删除").Enabled);
-			tool.Click("button_过滤对象POST_删除");
-			Assert.Equal(12, tool.Items("listBox_过滤对象POST").Length);
-			tool.Click("button_过滤对象POST_清空");
-			Assert.Empty(tool.Items("listBox_过滤对象POST"));
+			tool.Add(list, "waitfor");
+			Assert.Equal("waitfor", tool.Get<ListBox>("listBox_过滤对象" + list).SelectedItem);
+			Assert.True(tool.Get<Button>("button_过滤对象" + list + "_删除").Enabled);
+			tool.Click("button_过滤对象" + list + "_删除");
+			Assert.Equal(count, tool.Items("listBox_过滤对象" + list).Length);
+			tool.Click("button_过滤对象" + list + "_清空");
+			Assert.Empty(tool.Items("listBox_过滤对象" + list));
 		}
 	}
 
