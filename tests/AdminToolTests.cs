@@ -25,10 +25,10 @@ public class AdminToolTests
 			string[] get = null, cookie = null, post = null;
 			List<string> boxes = Gui.Run(() => AdminTool.Main(), delegate (Form f)
 			{
-				status = f.Controls.Find("label_防护设置_当前状态", true)[0].Text;
-				get = ((ListBox)f.Controls.Find("listBox_过滤对象GET", true)[0]).Items.Cast<string>().ToArray();
-				cookie = ((ListBox)f.Controls.Find("listBox_过滤对象COOKIE", true)[0]).Items.Cast<string>().ToArray();
-				post = ((ListBox)f.Controls.Find("listBox_过滤对象POST", true)[0]).Items.Cast<string>().ToArray();
+				status = AdminTool.Find<Label>(f, "label_防护设置_当前状态").Text;
+				get = AdminTool.Items(f, "listBox_过滤对象GET");
+				cookie = AdminTool.Items(f, "listBox_过滤对象COOKIE");
+				post = AdminTool.Items(f, "listBox_过滤对象POST");
 				f.Close();
 			});
 			Assert.Empty(boxes);
@@ -243,8 +243,8 @@ public class AdminToolTests
 			tool.Click("button_注册信息");
 			Form reg = Application.OpenForms.Cast<Form>().Single(f => f is RegForm);
 			Assert.Equal("注册信息", reg.Text);
-			Assert.Equal("本软件未注册", reg.Controls.Find("label_注册信息_注册状态", true)[0].Text);
-			((Button)reg.Controls.Find("button_注册信息_关闭", true)[0]).PerformClick();
+			Assert.Equal("本软件未注册", AdminTool.Find<Label>(reg, "label_注册信息_注册状态").Text);
+			AdminTool.Find<Button>(reg, "button_注册信息_关闭").PerformClick();
 			Assert.DoesNotContain(reg, Application.OpenForms.Cast<Form>());
 		}
 	}
@@ -274,7 +274,7 @@ public class AdminToolTests
 		using (new AdminTool(AdminTool.ShippedDataXml, false))
 		{
 			Directory.CreateDirectory(AdminTool.Framework20);
-			Gui.Run(() => AdminTool.Main(), f => ((Button)f.Controls.Find("button_退出程序", true)[0]).PerformClick());
+			Gui.Run(() => AdminTool.Main(), f => AdminTool.Find<Button>(f, "button_退出程序").PerformClick());
 			Assert.Empty(Application.OpenForms);
 		}
 	}

@@ -44,12 +44,22 @@ public sealed class AdminTool : IDisposable
 
 	public T Get<T>(string name) where T : Control
 	{
-		return (T)Form.Controls.Find(name, true)[0];
+		return Find<T>(Form, name);
 	}
 
 	public string[] Items(string list)
 	{
-		return Get<ListBox>(list).Items.Cast<string>().ToArray();
+		return Items(Form, list);
+	}
+
+	public static T Find<T>(Form form, string name) where T : Control
+	{
+		return (T)form.Controls.Find(name, true)[0];
+	}
+
+	public static string[] Items(Form form, string list)
+	{
+		return Find<ListBox>(form, list).Items.Cast<string>().ToArray();
 	}
 
 	/// <summary>Clicks a button as a user does and returns the texts of the message boxes it showed.</summary>
