@@ -178,7 +178,7 @@ public class AdminToolTests
 		finally
 		{
 			Environment.SetEnvironmentVariable("PATH", path);
-			Process.Start("pkill", "-f " + site).WaitForExit();
+			Process.Start("pkill", "-f \"IisStandIn[.]exe " + port + "$\"").WaitForExit();
 			Directory.Delete(site, true);
 		}
 	}
