@@ -77,6 +77,18 @@ public class FilterTests : IDisposable
 		Assert.Equal(new[] { "id=1 and 1=1" }, LoggedQueries());
 	}
 
+	[Theory]
+	[InlineData("id=1%20AND%201=1", "")]
+	[InlineData("exec", "")]
+	[InlineData("", "id=1%20AND%201=1")]
+	[InlineData("", "exec")]
+	public void Keywords_are_found_in_any_case_and_at_the_start_of_a_part(string query, string cookie)
+	{
+		bool headOff;
+		Assert.NotEqual("", Monitor(Start(), "/a.asp", query, cookie, out headOff));
+		Assert.True(headOff);
+	}
+
 	[Fact]
 	public void Clean_request_passes_with_an_empty_page_and_no_log_row()
 	{

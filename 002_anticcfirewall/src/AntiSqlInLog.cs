@@ -135,7 +135,7 @@ namespace anticcfirewall
                     AntiSqlInLogDataSet.Tables["AllURL"].Rows[0].Delete();
                     AntiSqlInLogDataSet.Tables["AllSite"].Rows[0].Delete();
                     AntiSqlInLogDataSet.ReadXml(antisqlinlogfilepath, XmlReadMode.IgnoreSchema);
-                    AntiSqlInLogDataSet.Tables["AllSite"].Columns["ALLSITE_SITE_ID"].Expression = "0";
+                    AntiSqlInLogDataSet.Tables["AllSite"].Columns["ALLSITE_SITE_ID"].Expression = "1";
 
                     if (AntiSqlInLogDataSet.Tables["AllURL"].Rows.Count == 0)
                         AntiSqlInLogDataSet.Tables["AllURL"].Rows.Add(AntiSqlInLogDataSet.Tables["AllURL"].NewRow());
@@ -156,6 +156,10 @@ namespace anticcfirewall
             }
             catch
             {
+                if (AntiSqlInLogDataSet.Tables["AllURL"].Rows.Count == 0)
+                    AntiSqlInLogDataSet.Tables["AllURL"].Rows.Add(AntiSqlInLogDataSet.Tables["AllURL"].NewRow());
+                if (AntiSqlInLogDataSet.Tables["AllSite"].Rows.Count == 0)
+                    AntiSqlInLogDataSet.Tables["AllSite"].Rows.Add(AntiSqlInLogDataSet.Tables["AllSite"].NewRow());
             }
         }
 

@@ -342,7 +342,7 @@ namespace anticcfirewall
                     for (int i = 0; i < keywordarray.Length; i++)
                         if (getkeywordlist.Length > 0)
                             for (int j = 0; j < getkeywordlist.Length; j++)
-                                if (getkeywordlist[j].IndexOf(keywordarray[i]) > 0)
+                                if (keywordarray[i].Length > 0 && getkeywordlist[j].ToLower().IndexOf(keywordarray[i]) >= 0)
                                 {
                                     try
                                     {
@@ -353,8 +353,8 @@ namespace anticcfirewall
                                     }
                                     catch
                                     {
-                                        HeadOff = false;
-                                        return "";
+                                        HeadOff = true;
+                                        return HeadOffPage.Replace("[阻止原因]", "检测到GET注入,特征： " + System.Web.HttpUtility.HtmlEncode(getkeywordlist[j].ToString()));
                                     }
                                 }
                 }
@@ -389,7 +389,7 @@ namespace anticcfirewall
                     string[] keywordarray = SQLInjectionCookieKeyword.Split('|');
                     for (int i = 0; i < keywordarray.Length; i++)
                         for (int j = 0; j < cookiekeywordlist.Length; j++)
-                            if (cookiekeywordlist[j].IndexOf(keywordarray[i]) > 0)
+                            if (keywordarray[i].Length > 0 && cookiekeywordlist[j].ToLower().IndexOf(keywordarray[i]) >= 0)
                             {
                                 try
                                 {
@@ -400,8 +400,8 @@ namespace anticcfirewall
                                 }
                                 catch
                                 {
-                                    HeadOff = false;
-                                    return "";
+                                    HeadOff = true;
+                                    return HeadOffPage.Replace("[阻止原因]", "检测到COOKIE注入,特征： " + keywordarray[i]);
                                 }
                             }
                 }

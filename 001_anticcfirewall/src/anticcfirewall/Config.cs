@@ -60,10 +60,10 @@ namespace anticcfirewall
 			if(ConfigDataSet != null)	ConfigDataSet.Dispose();
 		}
 
-		public void Save()
+		public bool Save()
 		{
 			if(ConfigDataSet == null)
-				return;
+				return false;
 			DataSet ds = ConfigDataSet;
 			if(configfilepath != null && configfilepath.Length > 0)
 			{
@@ -78,9 +78,11 @@ namespace anticcfirewall
 					ds.WriteXml(xml);
 
 					fs.Close();
+					return true;
 				}
 				catch{}
 			}
+			return false;
 		} 
 	}
 }

@@ -44,7 +44,7 @@ namespace anticcfirewall
                 return "软件上级目录中不能有其他目录！\r\n请把软件单独放置如下目录：C:\\evvanix\\antisql\\";
             }
 
-            if (!File.Exists(SetupDirectory + @"\GodIisFireWall.dll") || !File.Exists(SetupDirectory + @"\GodIisFireWall.dll"))
+            if (!File.Exists(SetupDirectory + @"\GodIisFireWall.dll") || !File.Exists(SetupDirectory + @"\EvvaNix_ISAPI.dll"))
             {
                 return "程序文件不完整,建议重新下载。";
             }
@@ -394,9 +394,10 @@ namespace anticcfirewall
         /// <param name="FilterName">在IIS管理器中筛选器的字符串标识符</param>
         private static int DeleteFilter(string FilterName)
         {
+            DirectoryEntry Filters = null;
             try
             {
-                DirectoryEntry Filters = new DirectoryEntry("IIS://localhost/W3SVC/Filters");
+                Filters = new DirectoryEntry("IIS://localhost/W3SVC/Filters");
                 // Find throws when the filter is missing, so this returns 1 and uninstall reports
                 // failure.
                 DirectoryEntry FilterToDelete = Filters.Children.Find(FilterName, "IIsFilter");
@@ -421,6 +422,8 @@ namespace anticcfirewall
             }
             catch
             {
+                if (Filters != null)
+                    Filters.Close();
                 return 1;
             }
         }

@@ -646,12 +646,13 @@ namespace anticcfirewall
 			}
 
 			//判断是否安装过滤器
+			DirectoryEntry W3SVC=null;
 			try
 			{
 				// The filter counts as installed only if an IIsFilter entry named AntiSqlinjection
 				// exists under W3SVC/Filters. Any failure, including IIS not being present or the
 				// entry not being found, lands in the catch.
-				DirectoryEntry W3SVC = new DirectoryEntry("IIS://localhost/W3SVC/Filters");
+				W3SVC = new DirectoryEntry("IIS://localhost/W3SVC/Filters");
 				DirectoryEntry child = W3SVC.Children.Find("AntiSqlinjection", "IIsFilter");
 				// FilterPath becomes the folder that holds the registered filter file, not the
 				// file path itself.
@@ -663,6 +664,7 @@ namespace anticcfirewall
 			catch
 			{
 				// With no registered filter, the startup folder is used as the filter location.
+				if(W3SVC!=null) W3SVC.Close();
 				FilterPath=System.Windows.Forms.Application.StartupPath ;
 				IsInstall =false;
 			}
