@@ -348,14 +348,12 @@ namespace anticcfirewall
                                     {
                                         AntiSqlInLogFile.ModifURLRequest(HttpUrl + REMOTE_ADDR, siteNumber, REQUEST_METHOD, SERVER_NAME, getkeywordlist[j], 1, mytime, true);
                                         AntiSqlInLogFile.Save();
-                                        HeadOff = true;
-                                        return HeadOffPage.Replace("[阻止原因]", "检测到GET注入,特征： " + System.Web.HttpUtility.HtmlEncode(getkeywordlist[j].ToString()));
                                     }
                                     catch
                                     {
-                                        HeadOff = true;
-                                        return HeadOffPage.Replace("[阻止原因]", "检测到GET注入,特征： " + System.Web.HttpUtility.HtmlEncode(getkeywordlist[j].ToString()));
                                     }
+                                    HeadOff = true;
+                                    return HeadOffPage.Replace("[阻止原因]", "检测到GET注入,特征： " + System.Web.HttpUtility.HtmlEncode(getkeywordlist[j].ToString()));
                                 }
                 }
                 #endregion GET注入检测
@@ -395,14 +393,12 @@ namespace anticcfirewall
                                 {
                                     AntiSqlInLogFile.ModifURLRequest(HttpUrl + REMOTE_ADDR, siteNumber, "Cookie", SERVER_NAME, HTTP_COOKIE, 1, mytime, true);
                                     AntiSqlInLogFile.Save();
-                                    HeadOff = true;
-                                    return HeadOffPage.Replace("[阻止原因]", "检测到COOKIE注入,特征： " + keywordarray[i]);
                                 }
                                 catch
                                 {
-                                    HeadOff = true;
-                                    return HeadOffPage.Replace("[阻止原因]", "检测到COOKIE注入,特征： " + keywordarray[i]);
                                 }
+                                HeadOff = true;
+                                return HeadOffPage.Replace("[阻止原因]", "检测到COOKIE注入,特征： " + keywordarray[i]);
                             }
                 }
                 #endregion COOKIE注入检测
