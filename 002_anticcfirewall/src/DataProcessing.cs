@@ -321,39 +321,37 @@ namespace anticcfirewall
 
                 #region GET注入检测
 
-                DebugStr = "检查GET注入预设列表" + QUERY_STRING.ToString();
+                DebugStr = "检查GET注入预设列表" + QUERY_STRING;
                 if (QUERY_STRING.Length > 0)
                 {
                     DebugStr = "合法化GET源数据";
                     QUERY_STRING = System.Web.HttpUtility.UrlDecode(QUERY_STRING);
 
-                    string[] getkeywordlist = QUERY_STRING.Split('&');
-                    if (getkeywordlist.Length > 0)
-                        for (int i = 0; i < getkeywordlist.Length; i++)
-                            if (getkeywordlist[i].IndexOf("=") > 0)
+                    string[] getvaluelist = QUERY_STRING.Split('&');
+                    if (getvaluelist.Length > 0)
+                        for (int i = 0; i < getvaluelist.Length; i++)
+                            if (getvaluelist[i].IndexOf("=") > 0)
                             {
-                                int j = getkeywordlist[i].IndexOf("=");
-                                getkeywordlist[i] = getkeywordlist[i].Substring(j);
+                                int j = getvaluelist[i].IndexOf("=");
+                                getvaluelist[i] = getvaluelist[i].Substring(j);
                             }
-                            else
-                                getkeywordlist[i] = getkeywordlist[i].Substring(0);
 
                     string[] keywordarray = SQLInjectionGetKeyword.Split('|');
                     for (int i = 0; i < keywordarray.Length; i++)
-                        if (getkeywordlist.Length > 0)
-                            for (int j = 0; j < getkeywordlist.Length; j++)
-                                if (keywordarray[i].Length > 0 && getkeywordlist[j].ToLower().IndexOf(keywordarray[i]) >= 0)
+                        if (getvaluelist.Length > 0)
+                            for (int j = 0; j < getvaluelist.Length; j++)
+                                if (keywordarray[i].Length > 0 && getvaluelist[j].ToLower().IndexOf(keywordarray[i]) >= 0)
                                 {
                                     try
                                     {
-                                        AntiSqlInLogFile.ModifURLRequest(HttpUrl + REMOTE_ADDR, siteNumber, REQUEST_METHOD, SERVER_NAME, getkeywordlist[j], 1, mytime, true);
+                                        AntiSqlInLogFile.ModifURLRequest(HttpUrl + REMOTE_ADDR, siteNumber, REQUEST_METHOD, SERVER_NAME, getvaluelist[j], 1, mytime, true);
                                         AntiSqlInLogFile.Save();
                                     }
                                     catch
                                     {
                                     }
                                     HeadOff = true;
-                                    return HeadOffPage.Replace("[阻止原因]", "检测到GET注入,特征： " + System.Web.HttpUtility.HtmlEncode(getkeywordlist[j].ToString()));
+                                    return HeadOffPage.Replace("[阻止原因]", "检测到GET注入,特征： " + System.Web.HttpUtility.HtmlEncode(getvaluelist[j]));
                                 }
                 }
                 #endregion GET注入检测
@@ -366,19 +364,19 @@ namespace anticcfirewall
                     DebugStr = "合法化Cookie源数据";
                     HTTP_COOKIE = System.Web.HttpUtility.UrlDecode(HTTP_COOKIE);
 
-                    string[] cookiekeywordlist;
+                    string[] cookievaluelist;
                     if (HTTP_COOKIE.IndexOf(";") > 0)
-                        cookiekeywordlist = HTTP_COOKIE.Split(';');
+                        cookievaluelist = HTTP_COOKIE.Split(';');
                     else
-                        cookiekeywordlist = HTTP_COOKIE.Split('&');
+                        cookievaluelist = HTTP_COOKIE.Split('&');
 
-                    if (cookiekeywordlist.Length > 0)
-                        for (int i = 0; i < cookiekeywordlist.Length; i++)
+                    if (cookievaluelist.Length > 0)
+                        for (int i = 0; i < cookievaluelist.Length; i++)
                             try
                             {
 
-                                int k = cookiekeywordlist[i].IndexOf("=");
-                                cookiekeywordlist[i] = cookiekeywordlist[i].Substring(k);
+                                int k = cookievaluelist[i].IndexOf("=");
+                                cookievaluelist[i] = cookievaluelist[i].Substring(k);
                             }
                             catch
                             {
@@ -386,8 +384,8 @@ namespace anticcfirewall
 
                     string[] keywordarray = SQLInjectionCookieKeyword.Split('|');
                     for (int i = 0; i < keywordarray.Length; i++)
-                        for (int j = 0; j < cookiekeywordlist.Length; j++)
-                            if (keywordarray[i].Length > 0 && cookiekeywordlist[j].ToLower().IndexOf(keywordarray[i]) >= 0)
+                        for (int j = 0; j < cookievaluelist.Length; j++)
+                            if (keywordarray[i].Length > 0 && cookievaluelist[j].ToLower().IndexOf(keywordarray[i]) >= 0)
                             {
                                 try
                                 {
