@@ -223,11 +223,11 @@ namespace anticcfirewall
                 try
                 {
                     FileStream fs = new FileStream(antisqlinlogfilepath, FileMode.Create);
-                    XmlTextWriter DOMSubDoc = new XmlTextWriter(fs, System.Text.Encoding.Default);
-                    DOMSubDoc.WriteStartDocument();
-                    DOMSubDoc.WriteProcessingInstruction("xml-stylesheet", "type='text/xsl' href='../../LogStyle/AntiSqlInLogStyle.xsl'");
+                    XmlTextWriter writer = new XmlTextWriter(fs, System.Text.Encoding.Default);
+                    writer.WriteStartDocument();
+                    writer.WriteProcessingInstruction("xml-stylesheet", "type='text/xsl' href='../../LogStyle/AntiSqlInLogStyle.xsl'");
 
-                    AntiSqlInLogDataSet.WriteXml(DOMSubDoc);
+                    AntiSqlInLogDataSet.WriteXml(writer);
                     fs.Close();
                 }
                 catch
