@@ -16,19 +16,19 @@ namespace anticcfirewall
 		public Config()
 		{
 			ConfigDataSet   =   new   DataSet("Config"); 
-			DataColumn[] NbilCols = new DataColumn[] { new DataColumn("SQLInjectionGetKeyword", Type.GetType("System.String")), 
+			DataColumn[] KeywordCols = new DataColumn[] { new DataColumn("SQLInjectionGetKeyword", Type.GetType("System.String")), 
 																	   new DataColumn("SQLInjectionCookieKeyword", Type.GetType("System.String")),
 																	   new DataColumn("SQLInjectionPostKeyword", Type.GetType("System.String"))   };
 			DataTable[] dt = new DataTable[]{new DataTable("SQLInjection")};
-			dt[0].Columns.AddRange(NbilCols);
+			dt[0].Columns.AddRange(KeywordCols);
 			ConfigDataSet.Tables.AddRange(dt);
 			for(int i=0;i<dt.Length;i++)
 			{
 				dt[i].Dispose();
 			}
-			for(int i=0;i<NbilCols.Length;i++)
+			for(int i=0;i<KeywordCols.Length;i++)
 			{
-				NbilCols[i].Dispose();
+				KeywordCols[i].Dispose();
 			}
 		}
 
@@ -64,18 +64,17 @@ namespace anticcfirewall
 		{
 			if(ConfigDataSet == null)
 				return false;
-			DataSet ds = ConfigDataSet;
 			if(configfilepath != null && configfilepath.Length > 0)
 			{
 				// Changes are accepted first so the written XML holds current values without
 				// diffgram row states.
-				ds.AcceptChanges();
+				ConfigDataSet.AcceptChanges();
 				try
 				{
 					FileStream fs = new FileStream(configfilepath,FileMode.Create);
 					XmlTextWriter xml = new XmlTextWriter(fs, Encoding.Default);
 					xml.WriteStartDocument();
-					ds.WriteXml(xml);
+					ConfigDataSet.WriteXml(xml);
 
 					fs.Close();
 					return true;
