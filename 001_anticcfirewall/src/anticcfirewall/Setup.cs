@@ -300,7 +300,7 @@ namespace anticcfirewall
             }
             Setup.EXPLICIT_ACCESS EA;
             // Object type 1 is a file or folder.
-            ret = GetNamedSecurityInfo(CurrentDirectory, (uint)1, 4, IntPtr.Zero, IntPtr.Zero, out DACL, IntPtr.Zero, out pSecurityDescriptor);
+            ret = GetNamedSecurityInfo(CurrentDirectory, 1, 4, IntPtr.Zero, IntPtr.Zero, out DACL, IntPtr.Zero, out pSecurityDescriptor);
             if (ret != 0)
             {
                 return ret;
@@ -324,7 +324,7 @@ namespace anticcfirewall
                     }
                 }
             }
-            ret = SetNamedSecurityInfo(CurrentDirectory, (uint)1, 4, IntPtr.Zero, IntPtr.Zero, NewDACL, IntPtr.Zero);
+            ret = SetNamedSecurityInfo(CurrentDirectory, 1, 4, IntPtr.Zero, IntPtr.Zero, NewDACL, IntPtr.Zero);
             if (ret != 0)
             {
                 return ret;
@@ -365,17 +365,17 @@ namespace anticcfirewall
                     NewFilter.Invoke("SetInfo", new object[] { });
                     // The filter name is appended to the load order list; trailing commas are
                     // dropped first so no empty entry appears.
-                    string temp = (string)Filters.Properties["FilterLoadOrder"].Value;
-                    temp = temp.TrimEnd(new char[] { ',' });
-                    if (temp == "")
+                    string LoadOrder = (string)Filters.Properties["FilterLoadOrder"].Value;
+                    LoadOrder = LoadOrder.TrimEnd(new char[] { ',' });
+                    if (LoadOrder == "")
                     {
-                        temp = FilterName;
+                        LoadOrder = FilterName;
                     }
                     else
                     {
-                        temp = temp + "," + FilterName;
+                        LoadOrder = LoadOrder + "," + FilterName;
                     }
-                    Filters.Properties["FilterLoadOrder"].Value = temp;
+                    Filters.Properties["FilterLoadOrder"].Value = LoadOrder;
                     Filters.Invoke("SetInfo", new object[] { });
                     NewFilter.Close();
                     Filters.Close();
@@ -403,19 +403,19 @@ namespace anticcfirewall
                 DirectoryEntry FilterToDelete = Filters.Children.Find(FilterName, "IIsFilter");
                 Filters.Children.Remove(FilterToDelete);
                 FilterToDelete.Close();
-                string temp = (string)Filters.Properties["FilterLoadOrder"].Value;
-                temp = temp.TrimEnd(new char[] { ',' });
+                string LoadOrder = (string)Filters.Properties["FilterLoadOrder"].Value;
+                LoadOrder = LoadOrder.TrimEnd(new char[] { ',' });
                 // A comma is added at the end so the last name also matches "Name," during
                 // removal.
-                if (temp != "")
+                if (LoadOrder != "")
                 {
-                    if (!temp.EndsWith(","))
+                    if (!LoadOrder.EndsWith(","))
                     {
-                        temp += ",";
+                        LoadOrder += ",";
                     }
-                    temp = temp.Replace(FilterName + @",", "");
+                    LoadOrder = LoadOrder.Replace(FilterName + @",", "");
                 }
-                Filters.Properties["FilterLoadOrder"].Value = temp;
+                Filters.Properties["FilterLoadOrder"].Value = LoadOrder;
                 Filters.Invoke("SetInfo", new object[] { });
                 Filters.Close();
                 return 0;
