@@ -57,7 +57,7 @@ namespace Evvanix.Common
             byte[] buff = new byte[32768];
             // The ANSI call works in the system code page, which is why the bytes are decoded with
             // Encoding.Default.
-            int ans = GetPrivateProfileString(Section, Key, "", buff, 32768, FullName);
+            int ans = GetPrivateProfileString(Section, Key, "", buff, buff.Length, FullName);
             // Zero means the key is missing or its value is empty; both give "", because the
             // default passed in is "".
             if (ans == 0)
