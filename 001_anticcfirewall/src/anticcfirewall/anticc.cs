@@ -573,10 +573,8 @@ namespace anticcfirewall
 			bool IsRun=true;
 			if(args.Length!=0)
 			{
-				string Action;
-				Action=null;
 				// ToUpper makes the switch case-insensitive, so "/install" also matches.
-				Action=args[0].ToUpper() ;
+				string Action=args[0].ToUpper() ;
 				switch (Action) 
 				{
 					case "/INSTALL":
@@ -814,7 +812,7 @@ namespace anticcfirewall
 		private void button_日志记录_查看防注入日志_Click(object sender, System.EventArgs e)
 		{
 			this.TopMost=false;
-			ReportPath=System.Windows.Forms.Application.StartupPath + "\\"+ "Data"+ "\\" + "LogFiles"+ "\\" + "AntiSqlInLog"+ "\\"; ;
+			ReportPath=System.Windows.Forms.Application.StartupPath + "\\"+ "Data"+ "\\" + "LogFiles"+ "\\" + "AntiSqlInLog"+ "\\";
 			// The log file for a day is named yyyyMMdd.xml in Data\LogFiles\AntiSqlInLog under the
 			// startup folder.
 			string FilePath = ReportPath +  dateTimePicker_日志记录_选择日期.Value.ToString("yyyyMMdd");
@@ -827,7 +825,7 @@ namespace anticcfirewall
 			// The file opens in whatever program the shell associates with .xml, so a failure is
 			// reported as a browser problem.
 			try
-			{Process.Start(FilePath.ToString());}
+			{Process.Start(FilePath);}
 			catch
 			{MessageBox.Show("请检查浏览器是否正常！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);}
 
@@ -842,7 +840,7 @@ namespace anticcfirewall
 				MessageBox.Show("日志目录不存在,防火墙未启用日志纪录！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				return;
 			}
-			Process.Start(ReportPath.ToString());
+			Process.Start(ReportPath);
 		}
 
 		private void button_日志记录_清空防注入日志_Click(object sender, System.EventArgs e)
@@ -872,7 +870,6 @@ namespace anticcfirewall
 				label_防护设置_当前状态.Visible=true;				
 				label_防护设置_当前状态.Text="防火墙已启用";
 				label_防护设置_当前状态.ForeColor =Color.Green;
-				label_防护设置_当前状态.ForeColor =Color.Green;
 			}
 			else MessageBox.Show(LastAction,"失败！",MessageBoxButtons.OK,MessageBoxIcon.Error);	
 		}
@@ -885,7 +882,6 @@ namespace anticcfirewall
 			{
 				IsInstall =false;
 				label_防护设置_当前状态.Text="防火墙未启用";
-				label_防护设置_当前状态.ForeColor =Color.Red;
 				label_防护设置_当前状态.ForeColor =Color.Red;
 			}
 			else MessageBox.Show(LastAction,"失败！",MessageBoxButtons.OK,MessageBoxIcon.Error);
